@@ -1,0 +1,16 @@
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class JobTests
+{
+    [Fact]
+    public void LowGravityValuable()
+    {
+        FrameLoop.Reset();
+        new GameObject("Orb").AddComponent<LowGravityValuable>();
+        FrameLoop.Step();
+        Assert.Equal(-1.2f, Physics.gravity.y);
+    }
+}
