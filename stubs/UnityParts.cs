@@ -175,9 +175,14 @@ namespace UnityEngine.Events
 
 namespace UnityEngine.UI
 {
+    using System;
+
     public class Slider : Behaviour
     {
-        public float value;
+        float current;
+
+        /// <summary>Kept within the bar's range, 0 to 1.</summary>
+        public float value { get => current; set => current = Math.Clamp(value, 0f, 1f); }
     }
 
     public class Button : Behaviour
