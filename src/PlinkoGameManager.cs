@@ -77,6 +77,7 @@ public class PlinkoGameManager : MonoBehaviourPun
         if (!dropActive && dropStart != null && ballRb.position.y <= dropStart.position.y)
         {
             dropActive = true;
+            dropTimeoutRoutine = StartCoroutine(DropTimeoutCheck());
         }
     }
 

@@ -13,4 +13,13 @@ public class JobTests
         FrameLoop.Step();
         Assert.Equal(-1.2f, Physics.gravity.y);
     }
+
+    [Fact]
+    public void PlinkoGameManager()
+    {
+        Scenes.Plinko r = Scenes.PlinkoGameManager();
+        Assert.Equal("0, 100", r.HealthAfterDeathDrop);
+        Assert.True(r.RewardClip);
+        Assert.False(r.ClipAfterTimeout);
+    }
 }
