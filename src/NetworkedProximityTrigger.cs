@@ -34,7 +34,8 @@ public class NetworkedProximityTrigger : MonoBehaviourPun
     /// </summary>
     void FixedUpdate()
     {
-        // After one full activate and deactivate cycle here, the piece stays idle for good.
+        // After one full activate and deactivate cycle here, the piece stays idle for good unless it
+        // is retriggerable.
         if (hasTriggered) return;
 
         // Find nearby player
@@ -66,7 +67,7 @@ public class NetworkedProximityTrigger : MonoBehaviourPun
                 if (timer >= deactivateAfterSeconds)
                 {
                     TriggerDeactivate();
-                    hasTriggered = true;
+                    hasTriggered = !retriggerable;
                 }
             }
         }

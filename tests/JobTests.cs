@@ -22,4 +22,12 @@ public class JobTests
         Assert.True(r.RewardClip);
         Assert.False(r.ClipAfterTimeout);
     }
+
+    [Fact]
+    public void NetworkedProximityTrigger()
+    {
+        Scenes.Activations r = Scenes.NetworkedProximityTrigger();
+        Assert.Equal(new Scenes.Activation(true, true, 1), r.RetriggerableOff);
+        Assert.True(r.RetriggerableOn.AllOn && r.RetriggerableOn.AllOff && r.RetriggerableOn.Count > 1);
+    }
 }
