@@ -58,4 +58,13 @@ public static class Host
 
     public static AudioClip Clip(string name, float seconds, float level = 0.5f) =>
         new AudioClip(name, Enumerable.Repeat(level, (int)(seconds * 8000)).ToArray(), 8000);
+
+    /// <summary>A loud clip of the given length, playing from an AudioSource on the object.</summary>
+    public static AudioSource PlayLoud(GameObject go, float seconds)
+    {
+        var source = go.AddComponent<AudioSource>();
+        source.clip = Clip("Loud", seconds);
+        source.Play();
+        return source;
+    }
 }

@@ -22,9 +22,7 @@ public static class Scenes
         var prop = Host.Add<AudioReactiveMaterial>("Speaker");
         prop.idleMaterial = new Material("Idle");
         prop.activeMaterial = new Material("Active");
-        prop.audioSource = prop.gameObject.AddComponent<AudioSource>();
-        prop.audioSource.clip = Host.Clip("Loud", 1f);
-        prop.audioSource.Play();
+        prop.audioSource = Host.PlayLoud(prop.gameObject, 1f);
         var rend = prop.GetComponent<Renderer>();
         FrameLoop.RunSeconds(0.5f);
         string whileLoud = rend.material.name;
@@ -40,9 +38,7 @@ public static class Scenes
         var cube = Host.Add<CubeWalk>("Cube", new Vector3(0f, 0.5f, 0f));
         cube.blackMaterial = new Material("Black");
         cube.redMaterial = new Material("Red");
-        cube.audioSource = cube.gameObject.AddComponent<AudioSource>();
-        cube.audioSource.clip = Host.Clip("Loud", 3f);
-        cube.audioSource.Play();
+        cube.audioSource = Host.PlayLoud(cube.gameObject, 3f);
         var rend = cube.GetComponent<Renderer>();
         var atRest = new List<float>();
         string whileLoud = null;
