@@ -172,7 +172,7 @@ public static class Scenes
         float after = Gap();
         skull.gameObject.SendMessage("OnCollisionEnter", new Collision(player.GetComponent<Collider>()));
         Vector3 away = (player.transform.position - skull.transform.position).normalized;
-        float pushed = Dot(player.tumble.rb.velocity, away);
+        float pushed = Vector3.Dot(player.tumble.rb.velocity, away);
         Host.Grab(skull.physGrabObject, player);
         Vector3 speed = skull.rb.velocity;
         FrameLoop.RunSeconds(0.5f);
@@ -210,7 +210,7 @@ public static class Scenes
         Host.Grab(orb.gameObject.AddComponent<PhysGrabObject>(), p[0]);
         FrameLoop.Step();
         // Speed toward the orb, at the origin.
-        float Toward(PlayerAvatar a) => -Dot(a.tumble.rb.velocity, a.transform.position.normalized);
+        float Toward(PlayerAvatar a) => -Vector3.Dot(a.tumble.rb.velocity, a.transform.position.normalized);
         return new Pull(Toward(p[0]), Toward(p[1]), Toward(p[2]));
     }
 
@@ -561,6 +561,4 @@ public static class Scenes
     }
 
     public static string Healths(IEnumerable<PlayerAvatar> players) => string.Join(", ", players.Select(p => p.playerHealth.health));
-
-    static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
 }

@@ -179,7 +179,7 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             var c = new Coroutine { routine = routine };
-            FrameLoop.Resume(c);
+            FrameLoop.Begin(c);
             return c;
         }
 
@@ -235,14 +235,14 @@ namespace UnityEngine
 
         public static void Step()
         {
-            foreach (MonoBehaviour b in Live())
+            foreach (MonoBehaviour b in Object.FindObjectsOfType<MonoBehaviour>())
                 if (!b.started && Runs(b))
                 {
                     b.started = true;
                     Call(b, "Start");
                 }
             Send("FixedUpdate");
-            foreach (Rigidbody rb in GameObject.scene.Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<Rigidbody>().ToList())
+            foreach (Rigidbody rb in Object.FindObjectsOfType<Rigidbody>())
                 if (!rb.isKinematic) rb.Move(Time.fixedDeltaTime);
             Send("Update");
             foreach (Coroutine c in coroutines.ToList())
@@ -251,20 +251,22 @@ namespace UnityEngine
             Time.frameCount++;
         }
 
-        static List<MonoBehaviour> Live() =>
-            GameObject.scene.Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<MonoBehaviour>().Where(b => b.enabled).ToList();
-
         static bool Runs(MonoBehaviour b) => b.enabled && b.gameObject.activeInHierarchy;
 
         static void Send(string message)
         {
-            foreach (MonoBehaviour b in Live())
+            foreach (MonoBehaviour b in Object.FindObjectsOfType<MonoBehaviour>())
                 if (b.started && Runs(b)) Call(b, message);
         }
 
-        internal static void Resume(Coroutine c)
+        internal static void Begin(Coroutine c)
         {
-            if (!coroutines.Contains(c)) coroutines.Add(c);
+            coroutines.Add(c);
+            Resume(c);
+        }
+
+        static void Resume(Coroutine c)
+        {
             if (!c.routine.MoveNext())
             {
                 c.stopped = true;

@@ -26,12 +26,13 @@ namespace UnityEngine
         public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
 
         public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
+        public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
 
         public static float Angle(Vector3 from, Vector3 to)
         {
             float d = from.magnitude * to.magnitude;
             if (d < 1e-15f) return 0f;
-            float cos = (from.x * to.x + from.y * to.y + from.z * to.z) / d;
+            float cos = Dot(from, to) / d;
             return MathF.Acos(Math.Clamp(cos, -1f, 1f)) * Mathf.Rad2Deg;
         }
 
