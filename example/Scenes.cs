@@ -376,21 +376,31 @@ public static class Scenes
 
     /// <summary>
     /// The host rolls the ball at the given speed; once it is in the pin zone the host's physics tips
-    /// that many standing pins. Returns when the lane has put the ball back.
+    /// that many standing pins, and once it is past the stop point the late ones. Returns when the
+    /// lane has put the ball back.
     /// </summary>
-    public static void Roll(BelririxBowlingGameManager lane, int knock, float speed = 10f)
+    public static void Roll(BelririxBowlingGameManager lane, int knock, float speed = 10f, int late = 0)
     {
         Rigidbody ball = lane.ballRb;
         ball.velocity = new Vector3(speed, 0f, 0f);
         bool tipped = false;
+        void Tip(int count)
+        {
+            foreach (GameObject pin in lane.pins.Where(p => p.GetComponent<Renderer>().enabled && p.transform.up.y > 0.9f).Take(count))
+                pin.transform.rotation = Quaternion.Euler(0f, 0f, 90f) * pin.transform.rotation;
+        }
         for (int i = 0; i < 2000; i++)
         {
             FrameLoop.Step();
             if (!tipped && ball.position.x >= lane.pinZoneStart.position.x)
             {
-                foreach (GameObject pin in lane.pins.Where(p => p.GetComponent<Renderer>().enabled && p.transform.up.y > 0.9f).Take(knock))
-                    pin.transform.rotation = Quaternion.Euler(0f, 0f, 90f) * pin.transform.rotation;
+                Tip(knock);
                 tipped = true;
+            }
+            if (late > 0 && ball.position.x >= lane.stopPoint.position.x)
+            {
+                Tip(late);
+                late = 0;
             }
             if (ball.velocity.magnitude == 0f && Vector3.Distance(ball.position, lane.resetPosition.position) < 1e-4f) return;
         }
@@ -482,7 +492,8 @@ public static class Scenes
 
     public record Install(string Messages, float Bar, bool StartHidden, bool BgmPlaying, bool LoadedShown, bool CanvasOffAfter);
 
-    public static Install TortadorPlinkoInstaller()
+    /// <summary>A press, and optionally a second one that many frames into the install.</summary>
+    public static Install TortadorPlinkoInstaller(int pressAgainAt = -1)
     {
         Host.Level();
         var installer = Host.Add<TortadorPlinkoInstaller>("Installer");
@@ -503,6 +514,7 @@ public static class Scenes
         var messages = new List<string>();
         for (int i = 0; i < 3000 && !installer.loadedUI.activeSelf; i++)
         {
+            if (i == pressAgainAt) Host.Press(toggle);
             FrameLoop.Step();
             if (installer.statusText.text != null && (messages.Count == 0 || messages[^1] != installer.statusText.text))
                 messages.Add(installer.statusText.text);

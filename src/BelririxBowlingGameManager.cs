@@ -232,18 +232,22 @@ public class BelririxBowlingGameManager : MonoBehaviourPun
     {
         isResetting = true;
 
+        // Update pauses tracking during this wait, so pins still falling are counted after it.
+        yield return new WaitForSeconds(resetDelay);
+        TrackPins();
+
         // Capture the pin count BEFORE any other logic
         int finalScore = pinsKnockedOver;
         Debug.Log($"[Belririx Bowling] Captured final score: {finalScore}");
-
-        // Update pauses tracking during this wait, so pins settling now do not alter the captured
-        // score.
-        yield return new WaitForSeconds(resetDelay);
 
         if (PhotonNetwork.OfflineMode)
             ResetBallRPC(finalScore);
         else
             photonView.RPC(nameof(ResetBallRPC), RpcTarget.AllBuffered, finalScore);
+        // A finished game's resets leave the room's buffer, so a player who joins later does not
+        // replay its end.
+        if (throwCount == 0 && !PhotonNetwork.OfflineMode)
+            PhotonNetwork.RemoveBufferedRPCs(photonView.ViewID, nameof(ResetBallRPC));
 
         // Cleared after the RPC; offline, the reset runs synchronously before this.
         isResetting = false;

@@ -71,7 +71,7 @@ public class ChasingSkullValuable : Trap
         // not clamped.
         if (rb.velocity.magnitude < maxSpeed)
         {
-            rb.AddForce(direction * forceStrength, ForceMode.Acceleration);
+            rb.AddForce(direction * forceStrength * Time.deltaTime, ForceMode.VelocityChange);
         }
     }
 

@@ -20,6 +20,9 @@ public class CoasterSeatCarrier : MonoBehaviour
 
     void FixedUpdate()
     {
+        // A latched player who dies lets go of the seat, which can then take someone else.
+        if (playerTarget != null && playerTarget.isDisabled) playerTarget = null;
+
         // 1) Look for a player within reach if none yet
         if (playerTarget == null)
         {

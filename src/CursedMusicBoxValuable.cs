@@ -56,8 +56,8 @@ public class CursedMusicBoxValuable : Trap
 
     private void CheckForGrabTumble()
     {
-        // The curse is skipped on frames where FPSImpulse15 is true, and on those frames
-        // StopCurseEffects runs even while the box is held.
+        // The curse is skipped on frames where FPSImpulse15 is true; the effects stop only once the
+        // box is let go.
         if (!SemiFunc.FPSImpulse15() && physGrabObject.grabbed)
         {
             ActivateCurseEffects();
@@ -67,7 +67,7 @@ public class CursedMusicBoxValuable : Trap
                SpinAndTumblePlayer(grabber.playerAvatar);
             }
         }
-        else
+        else if (!physGrabObject.grabbed)
         {
             StopCurseEffects();
         }

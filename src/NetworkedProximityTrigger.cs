@@ -34,7 +34,7 @@ public class NetworkedProximityTrigger : MonoBehaviourPun
     /// </summary>
     void FixedUpdate()
     {
-        // After one full activate and deactivate cycle here, the piece stays idle for good unless it
+        // After one full activate and deactivate cycle, the piece stays idle for good unless it
         // is retriggerable.
         if (hasTriggered) return;
 
@@ -67,7 +67,6 @@ public class NetworkedProximityTrigger : MonoBehaviourPun
                 if (timer >= deactivateAfterSeconds)
                 {
                     TriggerDeactivate();
-                    hasTriggered = !retriggerable;
                 }
             }
         }
@@ -126,6 +125,8 @@ public class NetworkedProximityTrigger : MonoBehaviourPun
         if (!isActive) return;
 
         isActive = false;
+        // Set on every client that receives the deactivation, not only on the one that sent it.
+        hasTriggered = !retriggerable;
         playerTarget = null;
 
         // Video

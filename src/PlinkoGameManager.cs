@@ -79,6 +79,13 @@ public class PlinkoGameManager : MonoBehaviourPun
             dropActive = true;
             dropTimeoutRoutine = StartCoroutine(DropTimeoutCheck());
         }
+        // Carried back above dropStart, the ball starts a new round in which every zone counts
+        // again.
+        else if (dropStart != null && ballRb.position.y > dropStart.position.y)
+        {
+            usedDeathZones.Clear();
+            usedRewardZones.Clear();
+        }
     }
 
     IEnumerator DropTimeoutCheck()
@@ -92,7 +99,8 @@ public class PlinkoGameManager : MonoBehaviourPun
         for (int i = 0; i < deathZones.Count; i++)
         {
             Transform zone = deathZones[i];
-            // Each death zone fires at most once, because zones in usedDeathZones are skipped.
+            // Each death zone fires at most once a round, because zones in usedDeathZones are
+            // skipped.
             if (zone == null || usedDeathZones.Contains(zone)) continue;
 
             // With detectionRadius 0.5, a ball 0.4 from a zone's centre counts as a hit.
@@ -116,7 +124,7 @@ public class PlinkoGameManager : MonoBehaviourPun
 
     public void OnRewardZoneTrigger(Transform zone)
     {
-        // Reward zones also fire at most once each, and only while a drop is active and not
+        // Reward zones also fire at most once each a round, and only while a drop is active and not
         // resetting.
         if (!dropActive || isResetting || usedRewardZones.Contains(zone)) return;
 

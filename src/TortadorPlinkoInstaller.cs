@@ -52,10 +52,10 @@ public class TortadorPlinkoInstaller : MonoBehaviour
     private void Update()
     {
         // Check if the ItemToggle has been grabbed
-        if (itemToggle != null && itemToggle.toggleImpulse && !recentlyPressed)
+        if (itemToggle != null && itemToggle.toggleImpulse && !recentlyPressed && startButton.gameObject.activeSelf)
         {
-            // The cooldown only blocks repeated presses; a press after it ends can start the
-            // sequence a second time.
+            // The cooldown blocks repeated presses, and the hidden button any press once the
+            // sequence has started.
             StartCoroutine(PressCooldown());
 
             Debug.Log("[Installer] Grab press detected - starting installer.");

@@ -22,6 +22,9 @@ namespace Photon.Pun
         public static bool IsConnectedAndReady => OfflineMode;
         public static bool IsMasterClient => OfflineMode;
         public static bool InRoom => false;
+
+        /// <summary>Offline nothing is buffered on a server, so there is nothing to remove.</summary>
+        public static bool RemoveBufferedRPCs(int viewId = 0, string methodName = null, int[] callersActorNumbers = null) => false;
     }
 
     public class PhotonView : MonoBehaviour

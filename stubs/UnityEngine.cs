@@ -21,6 +21,15 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>() where T : Object =>
             GameObject.scene.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToArray();
 
+        /// <summary>Takes the object and its children out of the scene; behaviours that woke get OnDestroy.</summary>
+        public static void Destroy(GameObject obj)
+        {
+            foreach (MonoBehaviour b in obj.GetComponentsInChildren<MonoBehaviour>(true).Where(b => b.awoken))
+                FrameLoop.Call(b, "OnDestroy");
+            foreach (Transform t in obj.GetComponentsInChildren<Transform>(true)) GameObject.scene.Remove(t.gameObject);
+            obj.transform.parent?.children.Remove(obj.transform);
+        }
+
         public override string ToString() => name;
     }
 
@@ -213,9 +222,10 @@ namespace UnityEngine
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 
+        /// <summary>A new level: the last one's objects are destroyed as the engine unloads a scene.</summary>
         public static void Reset()
         {
-            GameObject.scene.Clear();
+            foreach (GameObject g in GameObject.scene.Where(g => g.transform.parent == null).ToList()) Object.Destroy(g);
             coroutines.Clear();
             Gizmos.lines.Clear();
             Time.frameCount = 0;

@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Text.RegularExpressions;
+using Photon.Pun;
 using UnityEngine;
 using Xunit;
 
@@ -35,6 +36,15 @@ public class JobTests
         Scenes.Carried r = Scenes.CoasterSeatCarrier();
         Assert.True(r.Latched);
         Assert.True(r.CartTravel > 5f && r.MaxGapWhileMoving < 1.5f, r.ToString());
+
+        // The latched player dies; the seat takes the other player beside it.
+        PlayerAvatar[] p = Host.Level(new Vector3(0f, 1f, -3f), new Vector3(0f, 1f, -3f));
+        KinematicCoasterMover cart = Scenes.Coaster();
+        cart.gameObject.AddComponent<CoasterSeatCarrier>().seatPoint = Host.Spawn("Seat", new Vector3(0f, 1f, -3f), cart.transform).transform;
+        FrameLoop.Step();
+        p[0].isDisabled = true;
+        FrameLoop.Step();
+        Assert.True(p[1].tumble.isTumbling);
     }
 
     [Fact]
@@ -73,7 +83,7 @@ public class JobTests
     public void CursedMusicBoxValuable()
     {
         Scenes.Curse r = Scenes.CursedMusicBoxValuable();
-        Assert.True(r.Music && r.MusicStarts > 1 && r.Light && r.Sparks && r.HeldAnimation && r.Tumbling, r.ToString());
+        Assert.True(r.Music && r.MusicStarts == 1 && r.Light && r.Sparks && r.HeldAnimation && r.Tumbling, r.ToString());
         Assert.True(r.Spin > 0f && r.ImpactHurt == 5 && r.Shake == 3f, r.ToString());
         Assert.False(r.MusicAfter || r.LightAfter || r.SparksAfter || r.HeldAnimationAfter, r.ToString());
     }
@@ -91,6 +101,16 @@ public class JobTests
     {
         Scenes.Gravity r = Scenes.LowGravityValuable();
         Assert.Equal((-9.81f, -1.2f), (r.Before.y, r.After.y));
+
+        // Gravity comes back when the last of two is destroyed.
+        LowGravityValuable first = Object.FindObjectOfType<LowGravityValuable>();
+        GameObject second = Host.Spawn("Second Orb");
+        second.AddComponent<LowGravityValuable>();
+        FrameLoop.Step();
+        Object.Destroy(first.gameObject);
+        Assert.Equal(-1.2f, Physics.gravity.y);
+        Object.Destroy(second);
+        Assert.Equal(-9.81f, Physics.gravity.y);
     }
 
     [Fact]
@@ -109,6 +129,15 @@ public class JobTests
         Scenes.Activations r = Scenes.NetworkedProximityTrigger();
         Assert.Equal(new Scenes.Activation(true, true, 1), r.RetriggerableOff);
         Assert.True(r.RetriggerableOn.AllOn && r.RetriggerableOn.AllOff && r.RetriggerableOn.Count > 1);
+
+        // Another client's countdown ends first, and its deactivation reaches this one.
+        Host.Level(new Vector3(1f, 0f, 0f));
+        PhotonNetwork.OfflineMode = true;
+        NetworkedProximityTrigger t = Scenes.ProximityTrigger(false);
+        FrameLoop.RunSeconds(1f);
+        t.photonView.RPC("DeactivateTrigger", RpcTarget.AllBuffered);
+        FrameLoop.RunSeconds(1f);
+        Assert.False(t.videoPlayer.isPlaying);
     }
 
     [Fact]
@@ -118,6 +147,13 @@ public class JobTests
         Assert.Equal("Frame 1: STRIKE (10) | Frame 2: 7 / SPARE | Frame 3: 9 / 0 | Frame 4: STRIKE (10) | Frame 5: 8 / 1 | "
             + "Frame 6: 6 / SPARE | Frame 7: STRIKE (10) | Frame 8: 7 / 2 | Frame 9: 9 / 0 | Frame 10: 5", r.Frames);
         Assert.Equal(("100, 100", true), (r.Health, r.RewardEnabled));
+
+        // Pins still toppling when the ball reaches the stop point count for that throw.
+        Host.Level();
+        BelririxBowlingGameManager lane = Scenes.BowlingLane();
+        FrameLoop.Step();
+        Scenes.Roll(lane, 6, late: 4);
+        Assert.Equal("Frame 1: STRIKE (10)", lane.frameScoreTexts[0].text);
     }
 
     [Fact]
@@ -136,6 +172,8 @@ public class JobTests
         Assert.Equal("Initializing Installer... | Decrypting Payload... | Installing Tortador-Kernel... | "
             + "Configuring Quantum Drivers... | Patching BIOS... | Finalizing Setup...", r.Messages);
         Assert.Equal(new Scenes.Install(r.Messages, 1f, true, true, true, true), r);
+        // A second press while it installs changes nothing.
+        Assert.Equal(r, Scenes.TortadorPlinkoInstaller(pressAgainAt: 100));
     }
 
     [Fact]

@@ -31,7 +31,7 @@ public class RuleTests
     }
 
     [Fact]
-    public void PlinkoKillsTheLastHolderOncePerZoneAndIgnoresTriggersOutsideADrop()
+    public void PlinkoKillsTheLastHolderOncePerZoneARoundAndIgnoresTriggersOutsideADrop()
     {
         PlayerAvatar[] p = Host.Level(new Vector3(-1f, 12f, 0f), new Vector3(1f, 12f, 0f));
         PlinkoGameManager board = Scenes.PlinkoBoard();
@@ -42,8 +42,14 @@ public class RuleTests
         Host.Grab(board.ballRb.GetComponent<PhysGrabObject>(), p[0]);
         Scenes.Drop(board, p[1], board.deathZones[0].position);
         Assert.Equal("100, 0", Scenes.Healths(p));
+        // Revived while the ball still lies in the zone, through the pause and a drop that times
+        // out: no second kill.
+        p[1].playerHealth.health = 100;
+        FrameLoop.RunSeconds(board.resetDelay + board.maxDropTime + 0.5f);
+        Assert.Equal("100, 100", Scenes.Healths(p));
+        // Carried up again, the ball starts a new round in which the zone kills once more.
         Scenes.Drop(board, p[0], board.deathZones[0].position);
-        Assert.Equal("100, 0", Scenes.Healths(p));
+        Assert.Equal("0, 100", Scenes.Healths(p));
     }
 
     [Fact]
