@@ -123,15 +123,15 @@ public class BelririxBowlingGameManager : MonoBehaviourPun
 
     private void CheckBallPosition()
     {
-        // Lane progress is measured along world X despite the z names; throwStart, pinZoneStart
-        // and stopPoint must increase along X in that order.
-        float z = ballRb.transform.position.x;
-        float throwZ = throwStart.position.x;
-        float pinZ = pinZoneStart.position.x;
-        float stopZ = stopPoint.position.x;
+        // Lane progress is measured along world X; throwStart, pinZoneStart and stopPoint must
+        // increase along X in that order.
+        float ballX = ballRb.transform.position.x;
+        float throwX = throwStart.position.x;
+        float pinX = pinZoneStart.position.x;
+        float stopX = stopPoint.position.x;
 
         // Check if throw is starting
-        if (!throwActive && z >= throwZ)
+        if (!throwActive && ballX >= throwX)
         {
             throwActive = true;
             ballStoppedTime = 0f;
@@ -144,14 +144,14 @@ public class BelririxBowlingGameManager : MonoBehaviourPun
         }
 
         // Check if ball is in pin zone
-        if (throwActive && !ballInPinZone && z >= pinZ)
+        if (throwActive && !ballInPinZone && ballX >= pinX)
         {
             ballInPinZone = true;
             Debug.Log("[Belririx Bowling] Ball entered pin zone");
         }
 
         // Check if ball reached stop point
-        if (throwActive && z >= stopZ)
+        if (throwActive && ballX >= stopX)
         {
             Debug.Log("[Belririx Bowling] Ball reached stop point - finishing throw");
             FinishThrow();
