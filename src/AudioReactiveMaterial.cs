@@ -24,9 +24,9 @@ public class AudioReactiveMaterial : MonoBehaviour
         float volume = GetAudioVolume();
         // Mean absolute sample times sensitivity; with sensitivity 15, an average amplitude above
         // about 0.0067 crosses the 0.1 cutoff.
-        float threshold = Mathf.Clamp01(volume * sensitivity);
+        float loudness = Mathf.Clamp01(volume * sensitivity);
 
-        if (threshold > 0.1f)
+        if (loudness > 0.1f)
         {
             // Assigning rend.material every frame is a no-op switch when unchanged, but it does
             // instantiate a per-renderer material copy.

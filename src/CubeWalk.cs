@@ -37,9 +37,9 @@ public class CubeWalk : MonoBehaviour
     private void Update()
     {
         float volume = GetAudioVolume();
-        float threshold = Mathf.Clamp01(volume * sensitivity);
+        float loudness = Mathf.Clamp01(volume * sensitivity);
 
-        if (threshold > 0.1f) rend.material = redMaterial;
+        if (loudness > 0.1f) rend.material = redMaterial;
         else rend.material = blackMaterial;
     }
 
