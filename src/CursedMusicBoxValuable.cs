@@ -128,7 +128,6 @@ public class CursedMusicBoxValuable : Trap
     {
         if (cursedAnimator == null) return;
 
-        bool isHeld = physGrabObject.grabbed;
-        cursedAnimator.SetBool(holdBoolParameter, isHeld);
+        cursedAnimator.SetBool(holdBoolParameter, physGrabObject.grabbed);
     }
 }

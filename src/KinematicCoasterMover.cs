@@ -74,8 +74,7 @@ public class KinematicCoasterMover : MonoBehaviour
         if (idx == 0 && transform.rotation == originalRotation && waypoints.Length > 1)
         {
             Vector3 forward = (waypoints[1].position - waypoints[0].position).normalized;
-            Quaternion align = Quaternion.LookRotation(forward, Vector3.up) * meshOffsetQuat;
-            transform.rotation = align;
+            transform.rotation = Quaternion.LookRotation(forward, Vector3.up) * meshOffsetQuat;
         }
 
         Vector3 target = waypoints[idx].position;
